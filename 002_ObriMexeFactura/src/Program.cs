@@ -35,7 +35,7 @@ namespace ObriMex.eFactura
                         { MessageBox.Show(ee.Message); }
 
                         // Set even when the read failed, so the path is kept for the window.
-                        MainForm.JsonFile = jsonFile;
+                        MainForm.JsonFile = Path.GetFullPath(jsonFile);
                     }
                 }
             }
