@@ -35,6 +35,7 @@ namespace ObriMex.eFactura {
          decimal lineTotal = factura.GetTaxableTotal();
          decimal allowanceTotal = -discounts.Sum(d => d.TaxableAmount);
          decimal taxTotal = taxes.Sum(t => t.TaxAmount);
+         decimal taxExclusive = lineTotal - allowanceTotal;
 
          Firma f = factura.Furnizor;
          Cumparator c = factura.Cumparator;
@@ -49,7 +50,7 @@ namespace ObriMex.eFactura {
          }
          root.Add(new XElement(Cac + "TaxTotal", Amount("TaxAmount", taxTotal),
             taxes.Select(t => Subtotal(t.TaxableAmount, t.TaxAmount, t.Vat))));
-         root.Add(MonetaryTotal(lineTotal, allowanceTotal, lineTotal - allowanceTotal, lineTotal - allowanceTotal + taxTotal));
+         root.Add(MonetaryTotal(lineTotal, allowanceTotal, taxExclusive, taxExclusive + taxTotal));
          int id = 1;
          foreach (FacturaDetails fd in factura.FacturaDetaliiList) {
             root.Add(Line(id++, fd, fd.GetTotalTaxable(), fd.GetTaxable(), fd.CotaTva));
