@@ -15,15 +15,6 @@ public partial class App : Application
 
     protected override void OnStartup(StartupEventArgs e)
     {
-        // Single instance enforcement
-        _mutex = new Mutex(true, "GalraLin_Automator_SingleInstance", out var createdNew);
-        if (!createdNew)
-        {
-            Serilog.Log.Warning("Another instance already running, exiting");
-            Shutdown();
-            return;
-        }
-
         // Setup Serilog file logging
         var logDir = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
@@ -39,6 +30,15 @@ public partial class App : Application
                 retainedFileCountLimit: 14,
                 outputTemplate: "{Timestamp:yyyy-MM-dd HH:mm:ss} [{Level:u3}] {Message:lj}{NewLine}{Exception}")
             .CreateLogger();
+
+        // Single instance enforcement
+        _mutex = new Mutex(true, "GalraLin_Automator_SingleInstance", out var createdNew);
+        if (!createdNew)
+        {
+            Serilog.Log.Warning("Another instance already running, exiting");
+            Shutdown();
+            return;
+        }
 
         Serilog.Log.Information("Automator starting");
 

@@ -29,7 +29,7 @@ public class TrayApplication
     private readonly object _apiLock = new();
 
     // Track which files are currently being processed
-    private readonly HashSet<string> _processingFiles = new();
+    private readonly List<string> _processingFiles = new();
     private readonly object _processingLock = new();
 
     private static readonly System.Drawing.Icon IconGreen  = CreateColorIcon(System.Drawing.Color.FromArgb(34, 197, 94));
@@ -298,14 +298,16 @@ public class TrayApplication
         // a token edited in settings takes effect on the next file.
         var api = GetOrCreateApi(token);
 
-        // The set is keyed by file name only, and it drives both the window's processing list and
-        // the decision to return the tray to green.
+        // The list holds one entry per file in flight, so two files of the same name each keep
+        // theirs; it drives both the window's processing list and the decision to return the
+        // tray to green.
         lock (_processingLock) _processingFiles.Add(filename);
         PushProcessingState();
         _mainWindow?.PushStatus("procesira", "yellow");
         UpdateTrayStatus($"● {task.Name}: procesiranje...", IconYellow,
             $"Automator — obrađujem {filename}");
 
+        bool succeeded = false;
         try
         {
             bool needsReview = false;
@@ -435,6 +437,7 @@ public class TrayApplication
                 $"{pagesConsumed} str.", convType, DateTime.Now));
             // Pages were just consumed, so the cached usage is marked stale.
             _usageCache.Invalidate();
+            succeeded = true;
         }
         catch (ApiException ex) when (ex.Kind == ApiErrorKind.InvalidToken)
         {
@@ -467,14 +470,17 @@ public class TrayApplication
             lock (_processingLock) _processingFiles.Remove(filename);
             PushProcessingState();
             bool allDone;
-            // The tray turns green only when the last in-flight file finishes. A file that ends
-            // while others are still running leaves the yellow or red status in place.
+            // The tray turns green only when the last in-flight file finishes without an error. A
+            // file that ends while others are still running leaves the yellow or red status in
+            // place, and a failed file leaves the red status its catch set.
             lock (_processingLock) allDone = _processingFiles.Count == 0;
-            if (allDone)
+            if (allDone && succeeded)
             {
                 UpdateTrayStatus("● Aktivan", IconGreen);
                 _mainWindow?.PushStatus("aktivan", "green");
             }
+            else if (allDone)
+                _mainWindow?.PushStatus("greška", "red");
         }
     }
 
@@ -492,6 +498,8 @@ public class TrayApplication
 
     private void StartUsagePolling()
     {
+        // Removed first, so a restart after a settings save keeps a single handler.
+        _usageCache.Updated -= UpdateUsageDisplay;
         _usageCache.Updated += UpdateUsageDisplay;
         _usageCache.StartPolling(async () =>
         {
@@ -588,6 +596,7 @@ public class TrayApplication
         public void Stop()
         {
             _cts?.Cancel();
+            _cts?.Dispose();
             _watcher?.Dispose();
             _watcher = null;
         }

@@ -35,7 +35,10 @@ public class AppSettings
                 }
             }
         }
-        catch { }
+        catch (Exception ex)
+        {
+            Serilog.Log.Warning(ex, "Settings could not be read, defaults used: {Path}", SettingsPath);
+        }
         return CreateDefault();
     }
 

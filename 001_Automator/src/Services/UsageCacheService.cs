@@ -25,8 +25,9 @@ public class UsageCacheService : IDisposable
     public void StartPolling(Func<Task<HealthResponse?>> fetchFn)
     {
         // Due time zero fetches at once. Timer callbacks do not wait for the async body, so a slow
-        // fetch can overlap the next tick. Calling this again replaces the timer without disposing
-        // the old one.
+        // fetch can overlap the next tick. Calling this again disposes the old timer, so only the
+        // new one polls.
+        _timer?.Dispose();
         _timer = new Timer(
             async _ =>
             {

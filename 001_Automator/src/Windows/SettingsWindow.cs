@@ -42,7 +42,7 @@ namespace Automator.Windows
                     Id = t.Id, Name = t.Name, Type = t.Type,
                     WatchFolder = t.WatchFolder, OutputFolder = t.OutputFolder,
                     OutputMode = t.OutputMode, Enabled = t.Enabled,
-                    BankName = t.BankName
+                    BankName = t.BankName, MaxConcurrentFiles = t.MaxConcurrentFiles
                 };
             }
 
