@@ -174,7 +174,7 @@ namespace ObriMex.eFactura
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      return _id.GetHashCode();
     }
     #endregion
 

@@ -565,19 +565,11 @@ namespace ObriMex.eFactura
         }
 
         /// <summary>
-        /// The hash is taken from the name while Equals uses the Id, so equal products can hash
-        /// differently and be missed in hash-based collections; a null name gives 1.
+        /// The hash is taken from the Id, as Equals is, so equal products hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            if (_denumire != null)
-            {
-                return _denumire.GetHashCode();
-            }
-            else
-            {
-                return 1;
-            }
+            return _id.GetHashCode();
         }
 
         /// <summary>

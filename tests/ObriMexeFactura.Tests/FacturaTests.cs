@@ -58,5 +58,11 @@ namespace ObriMexeFactura.Tests {
          Assert.Equal(30.00m, factura.GetTotal());
          Assert.Equal(factura.GetTotal(), factura.GetTaxableTotal() + factura.GetTaxTotal());
       }
+
+      [Fact]
+      public void LinesAndProductsEqualByIdAreOneKeyInAHashSet() {
+         Assert.Single(new System.Collections.Generic.HashSet<FacturaDetails> { new FacturaDetails(1), new FacturaDetails(1) });
+         Assert.Single(new System.Collections.Generic.HashSet<Produs> { new Produs(1, "Carte"), new Produs(1, "Caiet") });
+      }
    }
 }
